@@ -114,7 +114,11 @@ namespace IAStorIcon
         private void displayBalloon( BalloonInfo info )
         {
             mCurrentDisplayInfo = info;
+            // Mono raises BalloonTipClosed for the balloon that a new one replaces; that close must
+            // not advance the queue past the balloon being shown.
+            mIcon.BalloonTipClosed -= MIcon_BalloonTipClosed;
             mIcon.ShowBalloonTip(DisplayTime, info.Title, info.Description, info.Icon);
+            mIcon.BalloonTipClosed += MIcon_BalloonTipClosed;
             // Marks when the balloon is expected to expire, e.g. now plus 9000 ms; Post compares
             // against this.
             mLastMessage = DateTime.Now.AddMilliseconds(DisplayTime);
