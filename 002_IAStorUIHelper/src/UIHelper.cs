@@ -279,7 +279,7 @@ namespace IAStorUIHelper
                 {
                     foreach (UIVolumeTable volume in array.ArrayVolumes)
                     {
-                        if (volume.Volume.State == StorageState.Initialize)
+                        if (volume.Volume.State == VolumeState.Initialize)
                         {
                             return true;
                         }
