@@ -87,6 +87,18 @@ namespace IAStorUtil
         public uint TotalMB { get; set; }
 
         public uint UsedPartitionSpaceInMB { get; set; }
+
+        /// <summary>
+        /// The disk's model name.
+        /// </summary>
+        public string Model { get; set; }
+
+        public string SerialNumber { get; set; }
+
+        /// <summary>
+        /// The disk is reached through a port multiplier.
+        /// </summary>
+        public bool OnPortMultiplier { get; set; }
     }
 
     public class PortTable : BaseTable

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace IAStorUIHelper
+{
+    public class SortPortByPortName : IComparer<UIPortTable>
+    {
+        public int Compare(UIPortTable x, UIPortTable y)
+        {
+            return String.Compare(x.Port.Name, y.Port.Name, StringComparison.CurrentCulture);
+        }
+    }
+}
