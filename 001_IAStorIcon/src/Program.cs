@@ -28,7 +28,6 @@ namespace IAStorIcon
                 feed.Start();
 
                 Application.Run();
-                icon.Visible = false;
             }
         }
 

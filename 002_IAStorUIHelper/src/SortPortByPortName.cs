@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 namespace IAStorUIHelper
 {
+    /// <summary>
+    /// Orders ports by their names.
+    /// </summary>
     public class SortPortByPortName : IComparer<UIPortTable>
     {
         public int Compare(UIPortTable x, UIPortTable y)
