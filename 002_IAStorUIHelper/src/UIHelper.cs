@@ -1173,6 +1173,35 @@ namespace IAStorUIHelper
 
         private void Nvcs_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
+            {
+                List<UINvcacheTable> removed = new List<UINvcacheTable>();
+                foreach (NVCacheTable nvt in e.OldItems)
+                {
+                    foreach (UINvcacheTable ui in Nvcs)
+                    {
+                        if (ui.Nvcache == nvt)
+                        {
+                            removed.Add(ui);
+                        }
+                    }
+                }
+
+                foreach (UINvcacheTable nvcache in removed)
+                {
+                    Nvcs.Remove(nvcache);
+                }
+            }
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+            {
+                foreach (NVCacheTable nvt in e.NewItems)
+                {
+                    nvt.PropertyChanged += new PropertyChangedEventHandler(nvc_PropertyChanged);
+                    Nvcs.Add(new UINvcacheTable(nvt));
+                }
+            }
+
+            OnPropertyChanged("CanSupportNVCaching");
         }
 
         private void nvc_PropertyChanged(object sender, PropertyChangedEventArgs e)
