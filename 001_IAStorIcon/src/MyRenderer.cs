@@ -28,10 +28,12 @@ namespace IAStorIcon
                 Rectangle bkd = new Rectangle(3, 1, 20, 20);
                 Rectangle chk = new Rectangle(4, 2, 18, 18);
 
-                SolidBrush bkdBrush = new SolidBrush(Color.Black);
-                SolidBrush chkBrush = new SolidBrush(hiliteColor);
-                e.Graphics.FillRectangle(bkdBrush, bkd);
-                e.Graphics.FillRectangle(chkBrush, chk);
+                using (SolidBrush bkdBrush = new SolidBrush(Color.Black))
+                using (SolidBrush chkBrush = new SolidBrush(hiliteColor))
+                {
+                    e.Graphics.FillRectangle(bkdBrush, bkd);
+                    e.Graphics.FillRectangle(chkBrush, chk);
+                }
                 e.Graphics.DrawImage(e.Image, new Point(5, 3));
             }
         }
