@@ -250,7 +250,8 @@ namespace IAStorUIHelper
                     switch (this.DisplayStyle)
                     {
                         case PinningSizeDisplay.PercentFree:
-                            cacheSize = 100 - (percent);
+                            // Clamped like SpaceFree: more used than the cache holds is 0 free.
+                            cacheSize = (percent < 100) ? 100 - percent : 0;
                             break;
                         case PinningSizeDisplay.PercentFull:
                             cacheSize = percent;
@@ -285,7 +286,7 @@ namespace IAStorUIHelper
                 {
                     case PinningSizeDisplay.PercentFree:
                     case PinningSizeDisplay.SpaceFree:
-                        cacheSize = 100 - cacheSize;
+                        cacheSize = (cacheSize < 100) ? 100 - cacheSize : 0;
                         break;
                 }
                 return cacheSize;
@@ -420,6 +421,11 @@ namespace IAStorUIHelper
             // With no current profile there is nothing to unpin, and the worker completes at once.
             if (ProfMan.CurrentProfile != null)
             {
+                // The profile's handlers go before it is disabled; the completion step hooks the
+                // profile that is current then.
+                ProfMan.CurrentProfile.ProfileInfo.PropertyChanged -= new PropertyChangedEventHandler(ProfileInfo_PropertyChanged);
+                ProfMan.CurrentProfile.Applications.CollectionChanged -= new NotifyCollectionChangedEventHandler(Applications_CollectionChanged);
+
                 // Turn off custom settings & clean cache.
                 ProfMan.CurrentProfile.Unpin();
 
@@ -435,9 +441,12 @@ namespace IAStorUIHelper
         void OnDisableCurrentProfileComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             // nextProfile was stored by ChangeProfile before the worker started. Enabling only
-            // after the disable step finishes keeps the transition going through the disabled
-            // state.
-            ProfMan.EnableProfile(nextProfile);
+            // after the disable step succeeds keeps the transition going through the disabled
+            // state; when it failed, the profile that is still current is pinned again.
+            if (e.Error == null)
+            {
+                ProfMan.EnableProfile(nextProfile);
+            }
 
             if (ProfMan.CurrentProfile != null)
             {
@@ -605,7 +614,6 @@ namespace IAStorUIHelper
             {
                 WshShell shell = new WshShellClass();
                 StringCollection MyList = new StringCollection();
-                System.IO.SearchOption searchOption = System.IO.SearchOption.AllDirectories;
 
                 // Don't add Installer files to list
                 string sysRootInstallerDir = (Environment.GetEnvironmentVariable("SystemRoot") + @"\installer").ToUpperInvariant();
@@ -615,7 +623,7 @@ namespace IAStorUIHelper
                 // StartMenu in Vista
                 string sysPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
                 // Each location is searched recursively, so shortcuts in subfolders count too.
-                MyList.AddRange(Directory.GetFiles(sysPath, "*.lnk", searchOption));
+                AddShortcuts(MyList, sysPath);
 
                 // StartMenu in XP
                 StringBuilder startupInfo = new StringBuilder(260);
@@ -623,119 +631,143 @@ namespace IAStorUIHelper
                 if (NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, startupInfo, 22, false) &&
                     !(String.IsNullOrEmpty(startupInfo.ToString())))
                 {
-                    MyList.AddRange(Directory.GetFiles(startupInfo.ToString(), "*.lnk", searchOption));
+                    AddShortcuts(MyList, startupInfo.ToString());
                 }
 
                 // Item in Desktop in Vista
                 sysPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                MyList.AddRange(Directory.GetFiles(sysPath, "*.lnk", searchOption));
+                AddShortcuts(MyList, sysPath);
 
                 // Item in Desktop in XP (CSIDL_COMMON_DESKTOPDIRECTORY)
                 startupInfo = new StringBuilder(260);
                 if (NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, startupInfo, 25, false) &&
                     !(String.IsNullOrEmpty(startupInfo.ToString())))
                 {
-                    MyList.AddRange(Directory.GetFiles(startupInfo.ToString(), "*.lnk", searchOption));
+                    AddShortcuts(MyList, startupInfo.ToString());
                 }
 
                 foreach (string aShortcut in MyList)
                 {
-                    IWshRuntimeLibrary.IWshShortcut link = (IWshShortcut)shell.CreateShortcut(aShortcut);
-
-                    if (null == link)
-                        continue;
-
-                    // try the target path
-                    // other apps that link to an app as a component won't have a direct target path, use advertised info
-                    String targetPath = link.TargetPath;
-                    if (!string.IsNullOrEmpty(targetPath))
+                    // One shortcut that fails is skipped; the scan goes on with the next.
+                    try
                     {
-                        // if matches installed paths continue
-                        targetPath = targetPath.ToUpperInvariant();
-                        // A target inside an installer folder marks an advertised shortcut. Its
-                        // real location comes from the installer data and not from the link.
-                        if (targetPath.Contains(sysRootInstallerDir) ||
-                            targetPath.Contains(sysUserAppInstallerDir))
+                        IWshRuntimeLibrary.IWshShortcut link = (IWshShortcut)shell.CreateShortcut(aShortcut);
+
+                        if (null == link)
+                            continue;
+
+                        // try the target path
+                        // other apps that link to an app as a component won't have a direct target path, use advertised info
+                        String targetPath = link.TargetPath;
+                        if (!string.IsNullOrEmpty(targetPath))
                         {
-                            // It is advertised/location is unknown -> need Msi to get location
-                            try
+                            // if matches installed paths continue
+                            targetPath = targetPath.ToUpperInvariant();
+                            // A target inside an installer folder marks an advertised shortcut. Its
+                            // real location comes from the installer data and not from the link.
+                            if (targetPath.Contains(sysRootInstallerDir) ||
+                                targetPath.Contains(sysUserAppInstallerDir))
                             {
-                                Guid productID = new Guid();
-                                string featureId = null;
-                                Guid componentId = new Guid();
-                                uint advertisedInfo = NativeMethods.GetShortcutTarget(aShortcut, out productID, out featureId, out componentId);
-                                // A nonzero result means no usable advertised target, so the
-                                // shortcut is skipped.
-                                if (advertisedInfo != 0) // If it is not application
-                                    continue;
-
-                                // The product and component ids are passed in braced form, as in
-                                // "{...}".
-                                targetPath = NativeMethods.GetComponentPath(productID.ToString("B"), componentId.ToString("B"));
-                                if (string.IsNullOrEmpty(targetPath))
+                                // It is advertised/location is unknown -> need Msi to get location
+                                try
                                 {
-                                    continue;
-                                }
-                                targetPath = targetPath.ToUpperInvariant();
-                            }
-                            catch (FormatException)
-                            {
-                                // if this is called during a reboot the product guid would be NULL. Bad guid format exception will be thrown
-                                continue;
-                            }
-                        }
+                                    Guid productID = new Guid();
+                                    string featureId = null;
+                                    Guid componentId = new Guid();
+                                    uint advertisedInfo = NativeMethods.GetShortcutTarget(aShortcut, out productID, out featureId, out componentId);
+                                    // A nonzero result means no usable advertised target, so the
+                                    // shortcut is skipped.
+                                    if (advertisedInfo != 0) // If it is not application
+                                        continue;
 
-                        // if app exe is not on the system drive it isn't accelerable
-                        if (targetPath.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase) &&
-                            targetPath.StartsWith(sysRootDrive, StringComparison.CurrentCultureIgnoreCase))
-                        {
-                            // Verify Binary exists.  Verify using a PE parser that it is a valid exe
-                            try
-                            {
-                                FileInfo fileInfo = new FileInfo(targetPath);
-                                if (!fileInfo.Exists &&
-                                    targetPath.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).ToUpperInvariant()))
-                                {
-                                    targetPath = targetPath.Replace(" (x86)", "");
-                                }
-
-                                fileInfo = new FileInfo(targetPath);
-                                if (fileInfo.Exists)
-                                {
-                                    AppProfiler profiler = new AppProfiler(targetPath);
-                                    // A target is listed only if the file exists and passes the PE
-                                    // check. Otherwise it is silently skipped, as are the path and
-                                    // permission errors caught below.
-                                    if (profiler.IsValidPE())
+                                    // The product and component ids are passed in braced form, as in
+                                    // "{...}".
+                                    targetPath = NativeMethods.GetComponentPath(productID.ToString("B"), componentId.ToString("B"));
+                                    if (string.IsNullOrEmpty(targetPath))
                                     {
-                                        // Extract Icon from binary & verify PE structure 
-                                        Icon appIcon = Icon.ExtractAssociatedIcon(targetPath);
-                                        BitmapSource image = ConvertIconToBitmapSource(appIcon);
+                                        continue;
+                                    }
+                                    targetPath = targetPath.ToUpperInvariant();
+                                }
+                                catch (FormatException)
+                                {
+                                    // if this is called during a reboot the product guid would be NULL. Bad guid format exception will be thrown
+                                    continue;
+                                }
+                            }
 
-                                        // use the link name instead of the target name
-                                        string appName = Path.GetFileNameWithoutExtension(aShortcut);
+                            // if app exe is not on the system drive it isn't accelerable
+                            if (targetPath.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase) &&
+                                targetPath.StartsWith(sysRootDrive, StringComparison.CurrentCultureIgnoreCase))
+                            {
+                                // Verify Binary exists.  Verify using a PE parser that it is a valid exe
+                                try
+                                {
+                                    FileInfo fileInfo = new FileInfo(targetPath);
+                                    if (!fileInfo.Exists &&
+                                        targetPath.Contains(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles).ToUpperInvariant()))
+                                    {
+                                        targetPath = targetPath.Replace(" (X86)", "");
+                                    }
 
-                                        // create and add appItem
-                                        ApplicationItem appItem = new ApplicationItem(appName, targetPath);
-                                        appItem.ApplicationIcon = image;
-                                        if (!AllUnacceleratedApps.Contains(appItem))
+                                    fileInfo = new FileInfo(targetPath);
+                                    if (fileInfo.Exists)
+                                    {
+                                        AppProfiler profiler = new AppProfiler(targetPath);
+                                        // A target is listed only if the file exists and passes the PE
+                                        // check. Otherwise it is silently skipped, as are the path and
+                                        // permission errors caught below.
+                                        if (profiler.IsValidPE())
                                         {
-                                            AllUnacceleratedApps.Add(appItem);
+                                            // Extract Icon from binary & verify PE structure 
+                                            Icon appIcon = Icon.ExtractAssociatedIcon(targetPath);
+                                            BitmapSource image = ConvertIconToBitmapSource(appIcon);
+                                            if (appIcon != null)
+                                                appIcon.Dispose();
+
+                                            // use the link name instead of the target name
+                                            string appName = Path.GetFileNameWithoutExtension(aShortcut);
+
+                                            // create and add appItem
+                                            ApplicationItem appItem = new ApplicationItem(appName, targetPath);
+                                            appItem.ApplicationIcon = image;
+                                            if (!AllUnacceleratedApps.Contains(appItem))
+                                            {
+                                                AllUnacceleratedApps.Add(appItem);
+                                            }
                                         }
                                     }
                                 }
+                                catch (ArgumentException) { }
+                                catch (System.Security.SecurityException) { }
+                                catch (System.IO.PathTooLongException) { }
+                                catch (System.NotSupportedException) { }
                             }
-                            catch (ArgumentException) { }
-                            catch (System.Security.SecurityException) { }
-                            catch (System.IO.PathTooLongException) { }
-                            catch (System.NotSupportedException) { }
                         }
                     }
+                    catch (Exception) { }
                 }
             }
             catch (ArgumentException) { }
             catch (System.Security.SecurityException) { }
             catch (Exception) { }
+        }
+
+        /// <summary>
+        /// Adds the shortcuts in the folder and, recursively, in its subfolders; a folder that
+        /// can't be read is skipped with its subfolders, and the search goes on.
+        /// </summary>
+        private static void AddShortcuts(StringCollection list, string folder)
+        {
+            try
+            {
+                list.AddRange(Directory.GetFiles(folder, "*.lnk"));
+                foreach (string subfolder in Directory.GetDirectories(folder))
+                {
+                    AddShortcuts(list, subfolder);
+                }
+            }
+            catch (UnauthorizedAccessException) { }
         }
 
         /// <summary>
@@ -761,6 +793,9 @@ namespace IAStorUIHelper
                     Int32Rect imageRect = Int32Rect.Empty;
                     BitmapSizeOptions imageSizeOptions = BitmapSizeOptions.FromWidthAndHeight(iconBitmap.Width, iconBitmap.Height);
                     imageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, imageRect, imageSizeOptions);
+                    // The image source holds its own copy, so the GDI bitmap and the managed one go.
+                    DeleteObject(hBitmap);
+                    iconBitmap.Dispose();
                 }
             }
             catch (ArgumentException)
@@ -769,6 +804,9 @@ namespace IAStorUIHelper
 
             return imageSource;
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         #endregion
 

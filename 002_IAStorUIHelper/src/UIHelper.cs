@@ -347,9 +347,6 @@ namespace IAStorUIHelper
 
         public bool ApplyAction(ref BaseAction action)
         {
-            mAction = action;
-           
-            
             if ( mWindow == null)
             {
                 // The overlay is a borderless, nearly transparent window laid over the main window
@@ -373,40 +370,50 @@ namespace IAStorUIHelper
             }
 
             // The wait window is shown only by the first action in flight; later actions started
-            // while it is up just queue a worker and read the shared result without showing it
-            // again.
+            // while it is up wait for their own worker in a nested dispatcher frame. Each worker
+            // sends its own action and hands back its own result.
             bool doShowDialog = (mthreadCount == 0);
+            lock (mThreadLock)
+            {
+                ++mthreadCount;
+            }
+            DispatcherFrame frame = new DispatcherFrame();
+            RunWorkerCompletedEventArgs completed = null;
             // Create backgoundworker
             BackgroundWorker worker = new BackgroundWorker();
             worker.DoWork += new DoWorkEventHandler(worker_DoWork);
             worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_RunWorkerCompleted);
-            worker.RunWorkerAsync();  // cause dowork to run in the background
+            worker.RunWorkerCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
+            {
+                completed = e;
+                frame.Continue = false;
+            };
+            worker.RunWorkerAsync(action);  // cause dowork to run in the background
            
             try
             {
-                // Its possible the other thread's are already finished and it just ran worker rasompleted which jsut
-                // ran the window.close and set mWindow to null.  This would cause an exception if we called
-                //showdialog
                 if (doShowDialog)
                 {
                    
                     // Show dialog blocks and doesnt lock the thread.
                     mWindow.ShowDialog();
                 }
-                
-
-                // Reached after the overlay closes; the ref parameter is replaced with the object
-                // the service returned so the caller sees its updated error and data.
-                action = mActionReturn;
-                return (mActionReturn.Error == SdiError.NoError);
             }
             catch (InvalidOperationException)
             {
-                // The wait window could not be shown; call the service connection directly.
-                return ServiceConnection.ApplyAction(ref action);
-
+                // The wait window could not be shown; the worker already sends the action, so
+                // only its result is awaited below.
             }
-            
+
+            if (completed == null)
+            {
+                Dispatcher.PushFrame(frame);
+            }
+
+            // The ref parameter is replaced with the object the service returned so the caller
+            // sees its updated error and data; an exception of the service call is rethrown here.
+            action = (BaseAction)completed.Result;
+            return (action.Error == SdiError.NoError);
         }
 
         /// <summary>
@@ -423,12 +430,6 @@ namespace IAStorUIHelper
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            
-            // The shared result slot is overwritten by every finished worker, so with overlapping
-            // actions a caller may read the result of a different action than the one it passed
-            // in.
-            mActionReturn = (BaseAction)e.Result;
-
             lock (mThreadLock)
             {
                 --mthreadCount;
@@ -451,18 +452,9 @@ namespace IAStorUIHelper
 
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            lock (mThreadLock)
-            {
-                // The count is raised on the worker thread, not before RunWorkerAsync, so
-                // ApplyAction takes its show decision from the value seen before this worker
-                // starts.
-                ++mthreadCount;
-            }
-
-            // Every worker sends the single shared mAction field, so a second ApplyAction before
-            // the first worker reads it replaces the action the first one sends.
-            ServiceConnection.ApplyAction(ref mAction);
-            e.Result = mAction;
+            BaseAction action = (BaseAction)e.Argument;
+            ServiceConnection.ApplyAction(ref action);
+            e.Result = action;
         }
 
         private SystemData LoadSystemData()
@@ -504,17 +496,19 @@ namespace IAStorUIHelper
             {
                 // Get registry key for data to use
                 RegistryKey mainKey = Registry.LocalMachine;
-                RegistryKey dataKey = mainKey.OpenSubKey(UIHelper.UseXMLDataRegKey);
-                if (dataKey != null)
+                using (RegistryKey dataKey = mainKey.OpenSubKey(UIHelper.UseXMLDataRegKey))
                 {
-                    simulationPath = dataKey.GetValue("UseXMLFile") as string;
-
-                    if (!String.IsNullOrEmpty(simulationPath))
+                    if (dataKey != null)
                     {
-                        // If the registry value exists, check if we have actual file
-                        if (File.Exists(simulationPath))
+                        simulationPath = dataKey.GetValue("UseXMLFile") as string;
+
+                        if (!String.IsNullOrEmpty(simulationPath))
                         {
-                            result = true; // we pass two checks, true!
+                            // If the registry value exists, check if we have actual file
+                            if (File.Exists(simulationPath))
+                            {
+                                result = true; // we pass two checks, true!
+                            }
                         }
                     }
                 }
@@ -541,8 +535,10 @@ namespace IAStorUIHelper
                 if (FindSimulationXml(out simulationXml))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(SystemData));
-                    StreamReader reader = new StreamReader(simulationXml);
-                    data = (SystemData)serializer.Deserialize(reader);
+                    using (StreamReader reader = new StreamReader(simulationXml))
+                    {
+                        data = (SystemData)serializer.Deserialize(reader);
+                    }
 
                     result = true;
                 }
@@ -1162,8 +1158,14 @@ namespace IAStorUIHelper
             {
                 foreach (ArrayTable at in e.NewItems)
                 {
-                    at.PropertyChanged += new PropertyChangedEventHandler(Array_PropertyChanged);
-                    Arrays.Add(new UIArrayTable(at));
+                    // As in GenerateUIItems, arrays on controllers without RAID support, or with
+                    // unknown controllers, are left out of the UI list.
+                    ControllerTable controller = SysData.GetControllerById(at.ControllerId);
+                    if (controller != null && controller.RaidSupport)
+                    {
+                        at.PropertyChanged += new PropertyChangedEventHandler(Array_PropertyChanged);
+                        Arrays.Add(new UIArrayTable(at));
+                    }
                 }
             }
 
@@ -1230,8 +1232,6 @@ namespace IAStorUIHelper
         private Dispatcher dispatcher;
         private bool adminUser;
 
-        private BaseAction mAction;
-        private BaseAction mActionReturn;
         private Window mWindow;
         private int mthreadCount;
         private ObservableTranslator mTranslator;

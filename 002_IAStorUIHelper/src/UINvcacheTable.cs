@@ -1199,7 +1199,7 @@ namespace IAStorUIHelper
         }
 
         /// <summary>
-        /// Normalizes the request in place. Only RAID 5 is accepted, and the strip size is always
+        /// Normalizes the request in place. Only RAID 0 is accepted, and the strip size is always
         /// replaced by the level's default.
         /// </summary>
         private static bool ValidateCacheVolumeData(ref NVCacheAction action)
@@ -1213,7 +1213,7 @@ namespace IAStorUIHelper
             if (String.IsNullOrEmpty(action.CacheVolumeName) == true)
                 return false;
 
-            if (action.CacheVolumeRaidLevel != RaidType.Raid5)
+            if (action.CacheVolumeRaidLevel != RaidType.Raid0)
                 return false;
 
             RaidLevelTable raidTable = helper.SysData.GetRaidLevelByRaidType(action.CacheVolumeRaidLevel);

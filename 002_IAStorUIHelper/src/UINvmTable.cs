@@ -263,11 +263,12 @@ namespace IAStorUIHelper
         {
             get
             {
-                // Disable is offered only when the state is already Disabled or DisabledSafe, and
-                // the volume is present. Health is not checked.
+                // Disable is offered while the cache is Ready, Disabled or DisabledSafe, and the
+                // volume is present. Health is not checked.
                 if ((true == Helper.AdminUser) && (false == Nvm.MissingVolume))
                 {
-                    if ((Nvm.State == NvmState.Disabled) ||
+                    if ((Nvm.State == NvmState.Ready) ||
+                        (Nvm.State == NvmState.Disabled) ||
                         (Nvm.State == NvmState.DisabledSafe))
                     {
                         return true;
@@ -422,7 +423,7 @@ namespace IAStorUIHelper
                 OnPropertyChanged("InWarningState");
                 OnPropertyChanged("InIssueState");
                 OnPropertyChanged("InNormalState");
-                OnPropertyChanged("CanChangeMode");
+                OnPropertyChanged("StatusDisplay");
             }
             else if (e.PropertyName == "FlashSizeMB")
             {
