@@ -835,7 +835,7 @@ namespace IAStorUIHelper
                 {
                     // At most one port entry is removed, after the loop, to avoid changing
                     // UnusedPorts while enumerating it.
-                    List<UIPortTable> u = new List<UIPortTable>();
+                    List<UIPortTable> portsToRemove = new List<UIPortTable>();
                     bool found = false;
                     foreach (UIPortTable up in UnusedPorts)
                     {
@@ -845,7 +845,7 @@ namespace IAStorUIHelper
 
                             if (p.Populated)
                             {
-                                u.Add(up);
+                                portsToRemove.Add(up);
                             }
 
                             break;
@@ -859,7 +859,7 @@ namespace IAStorUIHelper
                         UnusedPorts.Add(new UIPortTable(p));
                     }
 
-                    foreach (UIPortTable up in u)
+                    foreach (UIPortTable up in portsToRemove)
                     {
                         UnusedPorts.Remove(up);
                     }
@@ -877,16 +877,16 @@ namespace IAStorUIHelper
                 // back to 0) joins it, and every array rebuilds its disk list.
                 if (e.PropertyName == "ArrayId")
                 {
-                    List<UIDiskTable> u = new List<UIDiskTable>();
+                    List<UIDiskTable> disksToRemove = new List<UIDiskTable>();
                     bool found = false;
-                    foreach (UIDiskTable up in AvailableDisks)
+                    foreach (UIDiskTable ud in AvailableDisks)
                     {
-                        if (up.Disk.Id == dt.Id)
+                        if (ud.Disk.Id == dt.Id)
                         {
                             found = true;
                             if (dt.ArrayId != 0)
                             {
-                                u.Add(up);
+                                disksToRemove.Add(ud);
                             }
                             break;
                         }
@@ -897,9 +897,9 @@ namespace IAStorUIHelper
                         AvailableDisks.Add(new UIDiskTable(dt));
                     }
 
-                    foreach (UIDiskTable up in u)
+                    foreach (UIDiskTable ud in disksToRemove)
                     {
-                        AvailableDisks.Remove(up);
+                        AvailableDisks.Remove(ud);
                     }
                     
                     createUpdateRequired = true;
@@ -954,25 +954,25 @@ namespace IAStorUIHelper
 
         private void Volumes_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            System.Collections.IList foo = null;
+            System.Collections.IList changedVolumes = null;
             // Only Add and Remove are handled; other actions still mark the create properties
             // dirty and rescan status.
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
             {
-                foo = e.OldItems;
+                changedVolumes = e.OldItems;
             }
             else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
-                foo = e.NewItems;
-                foreach (VolumeTable vt in foo)
+                changedVolumes = e.NewItems;
+                foreach (VolumeTable vt in changedVolumes)
                 {
                     vt.PropertyChanged += new PropertyChangedEventHandler(Volume_PropertyChanged);
                 }
             }
 
-            if (foo != null)
+            if (changedVolumes != null)
             {
-                foreach (VolumeTable volume in foo)
+                foreach (VolumeTable volume in changedVolumes)
                 {
                     foreach (UIArrayTable array in Arrays)
                     {
@@ -994,7 +994,7 @@ namespace IAStorUIHelper
         {
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
             {
-                List<UIPortTable> foo = new List<UIPortTable>();
+                List<UIPortTable> removedPorts = new List<UIPortTable>();
                 foreach (PortTable pt in e.OldItems)
                 {
                     foreach(UIPortTable up in UnusedPorts)
@@ -1002,12 +1002,12 @@ namespace IAStorUIHelper
                         // Ports are matched by reference to the removed model object, not by Id.
                         if(up.Port == pt)
                         {
-                            foo.Add(up);
+                            removedPorts.Add(up);
                         }
                     }
                 }
 
-                foreach(UIPortTable port in foo)
+                foreach(UIPortTable port in removedPorts)
                 {
                     UnusedPorts.Remove(port);
                 }
@@ -1032,7 +1032,7 @@ namespace IAStorUIHelper
         {
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
             {
-                List<UIDiskTable> foo = new List<UIDiskTable>();
+                List<UIDiskTable> removedDisks = new List<UIDiskTable>();
                 List<UIDiskTable> atapi = new List<UIDiskTable>();
                 foreach (DiskTable d in e.OldItems)
                 {
@@ -1059,7 +1059,7 @@ namespace IAStorUIHelper
                         {
                             if (ud.Disk == d)
                             {
-                                foo.Add(ud);
+                                removedDisks.Add(ud);
                             }
                         }
                     }
@@ -1075,7 +1075,7 @@ namespace IAStorUIHelper
                         }
                     }
                 }
-                foreach (UIDiskTable d in foo)
+                foreach (UIDiskTable d in removedDisks)
                 {
                     AvailableDisks.Remove(d);
                 }
@@ -1135,7 +1135,7 @@ namespace IAStorUIHelper
         {
             if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
             {
-                List<UIArrayTable> foo = new List<UIArrayTable>();
+                List<UIArrayTable> removedArrays = new List<UIArrayTable>();
                 foreach (ArrayTable a in e.OldItems)
                 {
                     // Matching by reference removes every UI wrapper of the removed array.
@@ -1143,13 +1143,13 @@ namespace IAStorUIHelper
                     {
                         if (ui.Array == a)
                         {
-                            foo.Add(ui);
+                            removedArrays.Add(ui);
                         }
                     }
 
                 }
 
-                foreach (UIArrayTable array in foo)
+                foreach (UIArrayTable array in removedArrays)
                 {
                     Arrays.Remove(array);
                 }
