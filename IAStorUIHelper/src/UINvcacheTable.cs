@@ -32,7 +32,7 @@ namespace IAStorUIHelper
         /// status notification already sees the current accelerated and cache devices.
         /// </summary>
         public UINvcacheTable(NVCacheTable cacheTable)
-            : base((BaseTable)cacheTable)
+            : base(cacheTable)
         {
             this.mCanClickDisableCache = true;
 
@@ -200,7 +200,6 @@ namespace IAStorUIHelper
             {
                 CompositeCollection cc = new CompositeCollection();
 
-                Collection<BaseUITable> devices = new Collection<BaseUITable>();
                 int index = 0;
 
                 if (this.HasUnusedVolToAccelVol)
@@ -215,13 +214,11 @@ namespace IAStorUIHelper
                                 {
                                     if (uiVol.Volume.SystemVolume)
                                     {
-                                        devices.Insert(index, uiVol);
                                         cc.Insert(index, uiVol);
                                         index++;
                                     }
                                     else
                                     {
-                                        devices.Add(uiVol);
                                         cc.Add(uiVol);
                                     }
                                 }
@@ -239,13 +236,11 @@ namespace IAStorUIHelper
                         {
                             if (uiDisk.Disk.SystemDisk)
                             {
-                                devices.Insert(index, uiDisk);
                                 cc.Insert(index, uiDisk);
                                 index++;
                             }
                             else
                             {
-                                devices.Add(uiDisk);
                                 cc.Add(uiDisk);
                             }
                         }
@@ -1117,14 +1112,14 @@ namespace IAStorUIHelper
                 if (volNames.Count < numVols)
                     return false;
 
-                DiskTable aDiskCopy = helper.SysData.GetDiskById((uint)action.CacheDisk);
+                DiskTable cacheSsd = helper.SysData.GetDiskById((uint)action.CacheDisk);
                 bool createExtra = false;
 
-                if (aDiskCopy != null)
+                if (cacheSsd != null)
                 {
                     // Example: TotalMB 120000 with 20000 MB partitioned leaves unallocatedSpace
                     // 100000.
-                    uint unallocatedSpace = aDiskCopy.TotalMB - (uint)aDiskCopy.UsedPartitionSpaceInMB;
+                    uint unallocatedSpace = cacheSsd.TotalMB - (uint)cacheSsd.UsedPartitionSpaceInMB;
 
                     VolumeCreate create = new VolumeCreate();
                     create.VolumeName = volNames[0];
@@ -1137,14 +1132,14 @@ namespace IAStorUIHelper
                     // leaves the data volume at TotalMB - 19046 (120000 gives 100954). Less than
                     // 65536 MB free keeps only the partitioned space. Otherwise 65536 MB is left
                     // for the cache.
-                    if (aDiskCopy.HasPartition == true && unallocatedSpace >= 19046)
+                    if (cacheSsd.HasPartition == true && unallocatedSpace >= 19046)
                     {
                         if (action.CacheSize == 19046)
-                            create.Size = aDiskCopy.TotalMB - 19046;
+                            create.Size = cacheSsd.TotalMB - 19046;
                         else if (unallocatedSpace < MaxCacheSizeMB)
-                            create.Size = (uint)aDiskCopy.UsedPartitionSpaceInMB;
+                            create.Size = (uint)cacheSsd.UsedPartitionSpaceInMB;
                         else
-                            create.Size = aDiskCopy.TotalMB - MaxCacheSizeMB;
+                            create.Size = cacheSsd.TotalMB - MaxCacheSizeMB;
 
                         var baseCreateData = (BaseAction)create;
                         status = helper.ApplyAction(ref baseCreateData);
@@ -1153,12 +1148,12 @@ namespace IAStorUIHelper
 
                         createExtra = true;
                     }
-                    else if (action.CacheSize != 0 && unallocatedSpace > action.CacheSize && (aDiskCopy.TotalMB - action.CacheSize) >= 2 * 1024)
+                    else if (action.CacheSize != 0 && unallocatedSpace > action.CacheSize && (cacheSsd.TotalMB - action.CacheSize) >= 2 * 1024)
                     {
-                        if (aDiskCopy.HasPartition && (action.CacheSize > 19046 || action.CacheSize == 0))
-                            create.Size = (uint)aDiskCopy.UsedPartitionSpaceInMB;
+                        if (cacheSsd.HasPartition && (action.CacheSize > 19046 || action.CacheSize == 0))
+                            create.Size = (uint)cacheSsd.UsedPartitionSpaceInMB;
                         else
-                            create.Size = aDiskCopy.TotalMB - action.CacheSize;
+                            create.Size = cacheSsd.TotalMB - action.CacheSize;
 
                         var baseCreateData = (BaseAction)create;
                         status = helper.ApplyAction(ref baseCreateData);
@@ -1171,7 +1166,7 @@ namespace IAStorUIHelper
 
                 // A partitioned disk with no room for a data volume would have its partitions
                 // taken by the cache, so the request is refused with an error.
-                if (aDiskCopy.HasPartition && createExtra == false)
+                if (cacheSsd.HasPartition && createExtra == false)
                 {
                     action.Error = SdiError.SptNotEnoughRoomForCacheOnRST;
                     return false;
@@ -1248,20 +1243,20 @@ namespace IAStorUIHelper
             if (status == false)
                 return false;
 
-            DiskTable diskCartridge = helper.SysData.GetDiskById((uint)action.CacheDisk);
-            if (diskCartridge == null)
+            DiskTable cacheSsd = helper.SysData.GetDiskById((uint)action.CacheDisk);
+            if (cacheSsd == null)
                 return false;
 
             // If the disk is larger than 65536 MB, the request becomes 65536. Otherwise it stays
             // 0.
             if (action.CacheSize == 0)  // Determine the best cache size to create.
             {
-                action.CacheSize = (diskCartridge.TotalMB > MaxCacheSizeMB) ? (uint)MaxCacheSizeMB : 0;
+                action.CacheSize = (cacheSsd.TotalMB > MaxCacheSizeMB) ? MaxCacheSizeMB : 0;
             }
 
             // Sizes outside 19046 MB up to the disk size are rejected, except 0, which passes
             // through unchanged.
-            if (action.CacheSize < 19046 || action.CacheSize > diskCartridge.TotalMB)
+            if (action.CacheSize < 19046 || action.CacheSize > cacheSsd.TotalMB)
             {
                 if (action.CacheSize != 0)
                     return false;
