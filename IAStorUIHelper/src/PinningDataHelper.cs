@@ -218,18 +218,18 @@ namespace IAStorUIHelper
         {
             get
             {
-                ulong cacheSize = 0;
+                ulong freeSize = 0;
                 if (null != ProfMan.CurrentProfile)
                 {
                     ulong totalCacheSize = SmartPinClass.GetCacheSize();
-                    ulong usedChacheSize = Convert.ToUInt64(ProfMan.CurrentProfile.ProfileInfo.ActualSize);
+                    ulong usedCacheSize = Convert.ToUInt64(ProfMan.CurrentProfile.ProfileInfo.ActualSize);
 
                     // Clamped for the same reason. For example, a cache of 100 with 120 used
                     // returns 0 rather than wrapping.
-                    if (totalCacheSize > usedChacheSize)
-                        cacheSize = totalCacheSize - usedChacheSize;
+                    if (totalCacheSize > usedCacheSize)
+                        freeSize = totalCacheSize - usedCacheSize;
                 }
-                return cacheSize;
+                return freeSize;
             }
         }
 
@@ -241,7 +241,7 @@ namespace IAStorUIHelper
         {
             get
             {
-                ulong cacheSize = 0;
+                ulong pinnedSize = 0;
                 if (null != ProfMan.CurrentProfile)
                 {
                     ulong totalCacheSize = SmartPinClass.GetCacheSize();
@@ -251,24 +251,24 @@ namespace IAStorUIHelper
                     {
                         case PinningSizeDisplay.PercentFree:
                             // Clamped like SpaceFree: more used than the cache holds is 0 free.
-                            cacheSize = (percent < 100) ? 100 - percent : 0;
+                            pinnedSize = (percent < 100) ? 100 - percent : 0;
                             break;
                         case PinningSizeDisplay.PercentFull:
-                            cacheSize = percent;
+                            pinnedSize = percent;
                             break;
                         case PinningSizeDisplay.SpaceFree:
                             // Clamped so that the unsigned subtraction cannot wrap when the used
                             // size exceeds the cache size.
-                            if (totalCacheSize < actualCacheSize) cacheSize = 0;
+                            if (totalCacheSize < actualCacheSize) pinnedSize = 0;
                             else
-                                cacheSize = totalCacheSize - actualCacheSize;
+                                pinnedSize = totalCacheSize - actualCacheSize;
                             break;
                         case PinningSizeDisplay.SpaceUsed:
-                            cacheSize = actualCacheSize;
+                            pinnedSize = actualCacheSize;
                             break;
                     }                             
                 }
-                return cacheSize;
+                return pinnedSize;
             }
         }
 
@@ -281,15 +281,15 @@ namespace IAStorUIHelper
         {
             get
             {
-                ulong cacheSize = GetCurrentPercentFull();
+                ulong percent = GetCurrentPercentFull();
                 switch (this.DisplayStyle)
                 {
                     case PinningSizeDisplay.PercentFree:
                     case PinningSizeDisplay.SpaceFree:
-                        cacheSize = (cacheSize < 100) ? 100 - cacheSize : 0;
+                        percent = (percent < 100) ? 100 - percent : 0;
                         break;
                 }
-                return cacheSize;
+                return percent;
             }
         }
 
@@ -300,18 +300,18 @@ namespace IAStorUIHelper
         /// </summary>
         private ulong GetCurrentPercentFull()
         {
-            ulong cacheSize = 0;
+            ulong percentFull = 0;
             if (null != ProfMan.CurrentProfile)
             {
                 double totalCacheSize = Convert.ToDouble(SmartPinClass.GetCacheSize());
                 double actualCacheSize = Convert.ToDouble(ProfMan.CurrentProfile.ProfileInfo.ActualSize);
                 if (totalCacheSize > 0 && actualCacheSize > 0)
                 {
-                    double percent = ((Convert.ToDouble(actualCacheSize) / Convert.ToDouble(totalCacheSize)) * 100);
-                    cacheSize = Convert.ToUInt64(percent);
+                    double percent = (actualCacheSize / totalCacheSize) * 100;
+                    percentFull = Convert.ToUInt64(percent);
                 }
             }
-            return cacheSize;
+            return percentFull;
         }
         #endregion
         #region Acceleratable Areas
@@ -613,7 +613,7 @@ namespace IAStorUIHelper
             try
             {
                 WshShell shell = new WshShellClass();
-                StringCollection MyList = new StringCollection();
+                StringCollection shortcuts = new StringCollection();
 
                 // Don't add Installer files to list
                 string sysRootInstallerDir = (Environment.GetEnvironmentVariable("SystemRoot") + @"\installer").ToUpperInvariant();
@@ -623,7 +623,7 @@ namespace IAStorUIHelper
                 // StartMenu in Vista
                 string sysPath = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu);
                 // Each location is searched recursively, so shortcuts in subfolders count too.
-                AddShortcuts(MyList, sysPath);
+                AddShortcuts(shortcuts, sysPath);
 
                 // StartMenu in XP
                 StringBuilder startupInfo = new StringBuilder(260);
@@ -631,22 +631,22 @@ namespace IAStorUIHelper
                 if (NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, startupInfo, 22, false) &&
                     !(String.IsNullOrEmpty(startupInfo.ToString())))
                 {
-                    AddShortcuts(MyList, startupInfo.ToString());
+                    AddShortcuts(shortcuts, startupInfo.ToString());
                 }
 
                 // Item in Desktop in Vista
                 sysPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                AddShortcuts(MyList, sysPath);
+                AddShortcuts(shortcuts, sysPath);
 
                 // Item in Desktop in XP (CSIDL_COMMON_DESKTOPDIRECTORY)
                 startupInfo = new StringBuilder(260);
                 if (NativeMethods.SHGetSpecialFolderPath(IntPtr.Zero, startupInfo, 25, false) &&
                     !(String.IsNullOrEmpty(startupInfo.ToString())))
                 {
-                    AddShortcuts(MyList, startupInfo.ToString());
+                    AddShortcuts(shortcuts, startupInfo.ToString());
                 }
 
-                foreach (string aShortcut in MyList)
+                foreach (string aShortcut in shortcuts)
                 {
                     // One shortcut that fails is skipped; the scan goes on with the next.
                     try
@@ -789,7 +789,7 @@ namespace IAStorUIHelper
                 if (iconBitmap != null)
                 {
                     IntPtr hBitmap = iconBitmap.GetHbitmap();
-                    // Step 1: convert Icon to ImageSource.
+                    // Converts the icon's bitmap to an ImageSource.
                     Int32Rect imageRect = Int32Rect.Empty;
                     BitmapSizeOptions imageSizeOptions = BitmapSizeOptions.FromWidthAndHeight(iconBitmap.Width, iconBitmap.Height);
                     imageSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, imageRect, imageSizeOptions);
