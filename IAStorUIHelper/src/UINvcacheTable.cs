@@ -1273,17 +1273,14 @@ namespace IAStorUIHelper
         {
             if (this.CacheDataVolume != null)
             {
-                VolumeDelete volDelete = new VolumeDelete(this.CacheDataVolume.Id);
-
-                BaseAction baseDataAction = volDelete;
+                BaseAction baseDataAction = new VolumeDelete(this.CacheDataVolume.Id);
                 if (UIHelper.TheHelper.ApplyAction(ref baseDataAction) == false)
                     return false;
             }
 
             if (this.CacheVolume != null)
             {
-                VolumeDelete volDelete = new VolumeDelete(this.CacheVolume.Id);
-                BaseAction baseVolAction = volDelete;
+                BaseAction baseVolAction = new VolumeDelete(this.CacheVolume.Id);
                 return UIHelper.TheHelper.ApplyAction(ref baseVolAction);
             }
 
@@ -1394,8 +1391,7 @@ namespace IAStorUIHelper
             if (this.Nvcache == null)
                 return false;
 
-            NVCacheDisassociate disassociate = new NVCacheDisassociate(this.Nvcache.VolUsedAsCache);
-            action = disassociate;
+            action = new NVCacheDisassociate(this.Nvcache.VolUsedAsCache);
 
             return Helper.ApplyAction(ref action);
         }
