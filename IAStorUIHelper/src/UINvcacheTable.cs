@@ -1141,7 +1141,7 @@ namespace IAStorUIHelper
                         else
                             create.Size = cacheSsd.TotalMB - MaxCacheSizeMB;
 
-                        var baseCreateData = (BaseAction)create;
+                        BaseAction baseCreateData = create;
                         status = helper.ApplyAction(ref baseCreateData);
                         if (status == false)
                             return status;
@@ -1155,7 +1155,7 @@ namespace IAStorUIHelper
                         else
                             create.Size = cacheSsd.TotalMB - action.CacheSize;
 
-                        var baseCreateData = (BaseAction)create;
+                        BaseAction baseCreateData = create;
                         status = helper.ApplyAction(ref baseCreateData);
                         if (status == false)
                             return status;
@@ -1181,7 +1181,7 @@ namespace IAStorUIHelper
                 cacheCreate.NonSourceDisks.Add((uint)action.CacheDisk);
                 cacheCreate.IsNVCacheVolCreate = true;
 
-                var baseCacheCreateData = (BaseAction)cacheCreate;
+                BaseAction baseCacheCreateData = cacheCreate;
                 status = helper.ApplyAction(ref baseCacheCreateData);
                 // The cache step's error is copied back to the caller's action whether or not the
                 // step succeeded.
